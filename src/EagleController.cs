@@ -129,7 +129,6 @@ public class EagleController : EnemiesController
     private void State(Transform target)
     {
         transform.position = Vector2.MoveTowards(transform.position, target.position, _speed * Time.deltaTime);
-        // Faces the player rather than the target, so the sprite faces the player while returning.
-        Facing(transform, Target);
+        Facing(transform, target);
     }
 }

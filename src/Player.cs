@@ -382,8 +382,8 @@ public class Player : MonoBehaviour
     {
         if (other.gameObject.TryGetComponent(out EnemiesController enemy))
         {
-            // Reads the second contact point, so a collision with a single contact throws.
-            var contact = other.contacts[1];
+            // Reads the first contact point, which every collision has.
+            var contact = other.contacts[0];
 
             // Only a contact normal pointing straight up counts as a stomp.
             if (contact.normal.y >= 1)
