@@ -78,7 +78,7 @@ namespace UnityEngine
             foreach (var clip in _events)
             {
                 bool running = clip.Trigger != null ? clip.Armed : clip.Parameter == null || GetFloat(clip.Parameter) > 0;
-                clip.Elapsed = running ? clip.Elapsed + UnityEngine.Time.deltaTime * speed : 0;
+                clip.Elapsed = running ? clip.Elapsed + Time.deltaTime * speed : 0;
                 if (running && clip.Elapsed + 0.0001f >= clip.Time)
                 {
                     clip.Elapsed = 0;
