@@ -112,13 +112,13 @@ namespace UnityEngine
             }
 
             var touching = new HashSet<(BoxCollider2D A, BoxCollider2D B)>();
+            var bodied = colliders.Select(c => c.GetComponent<Rigidbody2D>() != null).ToArray();
             for (int i = 0; i < colliders.Length; i++)
             {
                 for (int j = i + 1; j < colliders.Length; j++)
                 {
                     var (a, b) = (colliders[i], colliders[j]);
-                    bool bodied = a.GetComponent<Rigidbody2D>() != null || b.GetComponent<Rigidbody2D>() != null;
-                    if (bodied && !Ignored(a, b) && Overlap(a, b).Depth >= -_touchDistance)
+                    if ((bodied[i] || bodied[j]) && !Ignored(a, b) && Overlap(a, b).Depth >= -_touchDistance)
                     {
                         touching.Add((a, b));
                     }
