@@ -12,7 +12,7 @@ public class Player : MonoBehaviour
     [HideInInspector] public bool BottomLadder;
     [HideInInspector] public bool TopLadder;
 
-    private const float _climBSpeed = 3;
+    private const float _climbSpeed = 3;
     public Ladder Ladder;
     private float _normalGravity;
 
@@ -311,12 +311,12 @@ public class Player : MonoBehaviour
         // player holds still.
         if (climbDirection > 0.1f && TopLadder == false)
         {
-            _rigidBody2D.velocity = new(0, climbDirection * _climBSpeed);
+            _rigidBody2D.velocity = new(0, climbDirection * _climbSpeed);
             _animator.speed = 1;
         }
         else if (climbDirection < -0.1f && BottomLadder == false)
         {
-            _rigidBody2D.velocity = new(0, climbDirection * _climBSpeed);
+            _rigidBody2D.velocity = new(0, climbDirection * _climbSpeed);
             _animator.speed = 1;
         }
         else 

@@ -80,9 +80,9 @@ public class SlimeController : EnemiesController
         }
     }
 
-    private void Jump(float jumpLenth)
+    private void Jump(float jumpLength)
     {
-        _RigidBody2D.velocity = new Vector2(jumpLenth, _jumpHeight);
+        _RigidBody2D.velocity = new Vector2(jumpLength, _jumpHeight);
         _Animator.SetBool("Jumping", true);
     }
 
