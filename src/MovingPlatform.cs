@@ -14,7 +14,7 @@ public class MovingPlatform : MonoBehaviour
     /// </summary>
     [SerializeField] private bool _ableToChangeDirection;
 
-    private bool _changeMoveDirection = true;
+    private bool _movingForward = true;
 
     private void FixedUpdate()
     {
@@ -22,23 +22,23 @@ public class MovingPlatform : MonoBehaviour
         // its last direction.
         if (transform.position.y > _upPoint && !_ableToChangeDirection)
         {
-            _changeMoveDirection = false;
+            _movingForward = false;
         }
         else if (transform.position.y < _downPoint && !_ableToChangeDirection)
         {
-            _changeMoveDirection = true;
+            _movingForward = true;
         }
 
         if (transform.position.x > _rightPoint && _ableToChangeDirection)
         {
-            _changeMoveDirection = false;
+            _movingForward = false;
         }
         else if (transform.position.x < _leftPoint && _ableToChangeDirection)
         {
-            _changeMoveDirection = true;
+            _movingForward = true;
         }
 
-        if (_changeMoveDirection)
+        if (_movingForward)
         {
             // Both speeds apply on either axis, so a platform can move diagonally while turning on
             // one axis only.

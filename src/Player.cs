@@ -22,7 +22,7 @@ public class Player : MonoBehaviour
     private bool _isGrounded;
     private const float _moveSpeed = 25f;
     private float _horizontalMove = 0;
-    private bool flipX = true;
+    private bool _facingRight = true;
     private Rigidbody2D _rigidBody2D;
     private Collider2D _collider2D;
     [SerializeField] private AudioSource _footstepsSound;
@@ -206,12 +206,12 @@ public class Player : MonoBehaviour
         // With smooth time 0 the velocity is set straight to the target.
         _rigidBody2D.velocity = Vector3.SmoothDamp(_rigidBody2D.velocity, targetVelocity, ref _velocity, 0f);
 
-        // flipX holds the facing; each turn flips the x scale and plays the dust effect.
-        if (_horizontalMove > 0 && flipX == false)
+        // Each turn flips the x scale and plays the dust effect.
+        if (_horizontalMove > 0 && _facingRight == false)
         {
             Facing();
         }
-        else if (_horizontalMove < 0 && flipX == true)
+        else if (_horizontalMove < 0 && _facingRight == true)
         {
             Facing();
         }
@@ -219,7 +219,7 @@ public class Player : MonoBehaviour
 
     private void Facing()
     {
-        flipX = !flipX;
+        _facingRight = !_facingRight;
         _scale = transform.localScale;
         _scale.x *= -1f;
         transform.localScale = _scale;

@@ -11,7 +11,7 @@ public class SlimeController : EnemiesController
     [SerializeField] private float _jumpHeight = default;
     [SerializeField] private LayerMask _groundLayer = default;
 
-    private bool _facingRight = true;
+    private bool _facingLeft = true;
 
     protected override void Start()
     {
@@ -36,10 +36,8 @@ public class SlimeController : EnemiesController
 
     private void Move()
     {
-        if (_facingRight)
+        if (_facingLeft)
         {
-            // With _facingRight true it moves left, toward _leftPoint, and the scale is 1; names
-            // and direction are reversed here.
             if (transform.position.x > _leftPoint)
             {
                 if (transform.localScale.x != 1)
@@ -57,7 +55,7 @@ public class SlimeController : EnemiesController
             {
                 // Turning happens on a later call, so the slime can land slightly past a limit
                 // before heading back.
-                _facingRight = false;
+                _facingLeft = false;
             }
         }
         else
@@ -75,7 +73,7 @@ public class SlimeController : EnemiesController
             }
             else
             {
-                _facingRight = true;
+                _facingLeft = true;
             }
         }
     }
