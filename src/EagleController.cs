@@ -114,9 +114,9 @@ public class EagleController : EnemiesController
         State(_patrollingPoint);
     }
 
-    private void Facing(Transform gameObject, Transform target)
+    private void Facing(Transform self, Transform target)
     {
-        if (target.position.x > gameObject.position.x)
+        if (target.position.x > self.position.x)
         {
             _SpriteRenderer.flipX = true;
         }

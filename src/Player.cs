@@ -249,11 +249,11 @@ public class Player : MonoBehaviour
     {
         Ammoes--;
         _shootSound.Play();
-        Bullet _shoot = Instantiate(_bullet, transform.position, _bullet.transform.rotation);
-        _shoot.Parent = gameObject;
+        Bullet newBullet = Instantiate(_bullet, transform.position, _bullet.transform.rotation);
+        newBullet.Parent = gameObject;
         // _scale.x is negative after an odd number of flips, so the bullet travels the way the
         // player faces.
-        _shoot.Direction = _shoot.transform.right * _scale.x;
+        newBullet.Direction = newBullet.transform.right * _scale.x;
     }
 
     private void ReceiveDamage()

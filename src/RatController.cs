@@ -130,11 +130,11 @@ public class RatController : EnemiesController
     }
 
     // Method to changes the rat's facing when it change the states
-    private void Facing(Transform gameObject, Transform target)
+    private void Facing(Transform self, Transform target)
     {
         // flipX true means the sprite faces right, matching the Neutral branch that sets it while
         // moving right.
-        if (target.position.x > gameObject.position.x)
+        if (target.position.x > self.position.x)
             _SpriteRenderer.flipX = true;
         else
             _SpriteRenderer.flipX = false;
