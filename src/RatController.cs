@@ -102,12 +102,12 @@ public class RatController : EnemiesController
         if (_facingRight)
         {
             transform.position = MoveSpeed(transform.position.x, transform.position.y, _speed);
-            _SpriteRenderer.flipX = Mathf.Abs(transform.position.x) > 0 ? true : false;
+            _SpriteRenderer.flipX = Mathf.Abs(transform.position.x) > 0;
         }
         else
         {
             transform.position = MoveSpeed(transform.position.x, transform.position.y,-_speed);
-            _SpriteRenderer.flipX = Mathf.Abs(transform.position.x) < 0 ? true : false;
+            _SpriteRenderer.flipX = Mathf.Abs(transform.position.x) < 0;
         }
     }
 

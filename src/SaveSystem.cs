@@ -53,7 +53,7 @@ public class SaveSystem : MonoBehaviour
     private void Save()      // Start save
     {
         // Only x and y are stored; on load z becomes 0.
-        _savedData.Position = (Vector2)_player.gameObject.transform.position;       // Save the position of transform player
+        _savedData.Position = _player.gameObject.transform.position;                // Save the position of transform player
         _savedData.HP = _player.HitPoint;                                           // Save player's hit point
         _savedData.Ammoes = _player.Ammoes;                                         // Save player's amountOfAmmo
         var saving = JsonUtility.ToJson(_savedData);                                // Write all the datas
